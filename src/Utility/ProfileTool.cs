@@ -44,11 +44,14 @@ namespace Rendario.Stitching.Utility
         private void StopProfiling()
         {
             sw.Stop();
+            string memoryText = string.Empty;
             
             if (memStart.HasValue)
             {
                 var totalMemoryConsumed = GC.GetTotalMemory(false) - this.memStart.Value;
+                memoryText = ", " + totalMemoryConsumed + " bytes consumed";
             }
+            Trace.WriteLine(string.Format("Profiling {0}: {1} ms{2}", this.profilingText, this.sw.ElapsedMilliseconds, memoryText));
         }
 
         public static long GetSizeInMemory(object obj)

@@ -62,6 +62,30 @@ namespace Rendario.Stitching.Utility.Tests
         }
 
         [Fact]
+        public void ReadsRowAndColumnBackFromFileName()
+        {
+            var generators = new[]
+            {
+                TileNameGenerator.GetCommonNameGenerator(TileNameGenerator.CommonNamePattern.Perseus2),
+                TileNameGenerator.GetCommonNameGenerator(TileNameGenerator.CommonNamePattern.ASnV),
+                TileNameGenerator.GetCommonNameGenerator(TileNameGenerator.CommonNamePattern.TstStitching),
+                new TileNameGenerator(TileNameGenerator.TileNumberingType.FileIndexColumnByColumn, 1, 2, 3)
+            };
+            int row, column;
+            foreach (TileNameGenerator generator in generators) {
+                Assert.True(generator.GetRowColumn(Path.Combine("tiles", generator.GetTileFileName(1, 2, 2, 3)), out row, out column));
+                Assert.Equal(new[] { 1, 2 }, new[] { row, column });
+            }
+
+            var perseus = TileNameGenerator.GetCommonNameGenerator(TileNameGenerator.CommonNamePattern.Perseus);
+            Assert.False(perseus.GetRowColumn("Img_002-003.tif", out row, out column));
+            Assert.Equal(new[] { -1, -1 }, new[] { row, column });
+            Assert.False(perseus.GetRowColumn("Tile_002-003.png", out row, out column));
+            Assert.False(perseus.GetRowColumn("Tile_2-3.tif", out row, out column));
+            Assert.False(new TileNameGenerator(TileNameGenerator.TileNumberingType.FileIndexRowByRow, 1, null, null).GetRowColumn("Tile_6.tif", out row, out column));
+        }
+
+        [Fact]
         public void LoadsFullSetReportingProgress()
         {
             var loader = new TileSetLoader();

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace Rendario.Stitching.Utility
 {
@@ -33,6 +34,8 @@ namespace Rendario.Stitching.Utility
         public string NumberSeparator { get; set; }
         public bool UseFixedNumberOfDigits { get; set; }
         public int NumberOfDigits { get; set; }
+        private int? TotalRows { get; set; }
+        private int? TotalColumns { get; set; }
 
         private const string NamePatternRowColumnPlaneChannelTimeframe = "{0}{1:000}{4}{2:000}{4}000_0{4}000";
         private const string NamePatternRowColumn = "{0}{1:000}{4}{2:000}";
@@ -60,6 +63,8 @@ namespace Rendario.Stitching.Utility
             this.BaseFileName = DefaultBaseName;
             this.TileImageFolder = null;
             this.FileExtension = DefaultFileExtension;
+            this.TotalRows = totalRows;
+            this.TotalColumns = totalColumns;
         }
 
         public static TileNameGenerator GetCommonNameGenerator(CommonNamePattern commonNamePattern)
@@ -232,7 +237,41 @@ namespace Rendario.Stitching.Utility
 
         public bool GetRowColumn(string fileName, out int row, out int column)
         {
-            throw new System.NotImplementedException("implement this when needed");
+            row = -1;
+            column = -1;
+            string tileFileName = Path.GetFileName(fileName);
+            string namePattern = string.Format(this.NamePatternFormatString, Regex.Escape(this.BaseFileName), @"(?<row>\d+)", @"(?<column>\d+)", @"(?<index>\d+)", Regex.Escape(this.NumberSeparator));
+            Match match = Regex.Match(tileFileName, "^" + namePattern + Regex.Escape(this.CreateTileFileName(string.Empty)) + "$");
+            if (!match.Success) {
+                return false;
+            }
+
+            int parsedRow, parsedColumn;
+            switch (this.TileNumbering) {
+                case TileNumberingType.FileIndexRowByRow:
+                case TileNumberingType.FileIndexColumnByColumn:
+                    if (!this.TotalRows.HasValue || !this.TotalColumns.HasValue) {
+                        return false;
+                    }
+                    int fileIndex = int.Parse(match.Groups["index"].Value) - this.NumberingStartsAt;
+                    bool rowByRow = this.TileNumbering == TileNumberingType.FileIndexRowByRow;
+                    parsedRow = rowByRow ? fileIndex / this.TotalColumns.Value : fileIndex % this.TotalRows.Value;
+                    parsedColumn = rowByRow ? fileIndex % this.TotalColumns.Value : fileIndex / this.TotalRows.Value;
+                    break;
+                default:
+                    parsedRow = int.Parse(match.Groups["row"].Value) - this.NumberingStartsAt;
+                    parsedColumn = int.Parse(match.Groups["column"].Value) - this.NumberingStartsAt;
+                    break;
+            }
+
+            // the name must be the one this generator makes for that tile (same digits, no number below the start)
+            if (this.GetTileFileName(parsedRow, parsedColumn, this.TotalRows.GetValueOrDefault(), this.TotalColumns.GetValueOrDefault()) != tileFileName) {
+                return false;
+            }
+
+            row = parsedRow;
+            column = parsedColumn;
+            return true;
         }
     }
 }

@@ -82,6 +82,8 @@ namespace Rendario.Stitching.Utility.Tests
             Assert.Equal(new[] { -1, -1 }, new[] { row, column });
             Assert.False(perseus.GetRowColumn("Tile_002-003.png", out row, out column));
             Assert.False(perseus.GetRowColumn("Tile_2-3.tif", out row, out column));
+            Assert.False(perseus.GetRowColumn("Tile_000-003.tif", out row, out column));
+            Assert.False(new TileNameGenerator(TileNameGenerator.TileNumberingType.FileIndexRowByRow, 1, 2, 3).GetRowColumn("Tile_0.tif", out row, out column));
             Assert.False(new TileNameGenerator(TileNameGenerator.TileNumberingType.FileIndexRowByRow, 1, null, null).GetRowColumn("Tile_6.tif", out row, out column));
         }
 
@@ -109,6 +111,7 @@ namespace Rendario.Stitching.Utility.Tests
             TileSet nonUniform = this.Load(TileSetLoader.TileSetType.FullSetNonUniform);
             Assert.False(nonUniform.HasUniformTileSizes);
             Assert.Equal(new[] { 40, 50, 40, 40, 40, 40 }, nonUniform.Tiles.Select(tile => tile.ImageSize.Width));
+            Assert.Equal(TileSetValidator.ValidationResult.Ok, new TileSetValidator(nonUniform).Validate());
 
             File.Delete(Path.Combine(this.folder, "Tile_2_2.tif"));
             Assert.Equal(6, this.Load(TileSetLoader.TileSetType.FullSetCheckFirstTileOnly).Count);
@@ -129,6 +132,9 @@ namespace Rendario.Stitching.Utility.Tests
 
             TileSet sparse = this.Load(TileSetLoader.TileSetType.SparseSet);
             Assert.Equal(new[] { "1_1", "1_3", "2_1", "2_3" }, sparse.Tiles.Select(tile => Path.GetFileNameWithoutExtension(tile.ImageFileFullPath).Substring(5)));
+
+            Assert.False(new TileSetLoader(TileSetLoader.TileSetType.SparseSet).TryLoadTileSet(2, 3, this.folder, "Img_", ".tif", out tileSet, out errorMessage));
+            Assert.Equal("Cannot find any tile image files.", errorMessage);
         }
 
         [Fact]

@@ -265,7 +265,7 @@ namespace Rendario.Stitching.Utility
             }
 
             // the name must be the one this generator makes for that tile (same digits, no number below the start)
-            if (this.GetTileFileName(parsedRow, parsedColumn, this.TotalRows.GetValueOrDefault(), this.TotalColumns.GetValueOrDefault()) != tileFileName) {
+            if (parsedRow < 0 || parsedColumn < 0 || this.GetTileFileName(parsedRow, parsedColumn, this.TotalRows.GetValueOrDefault(), this.TotalColumns.GetValueOrDefault()) != tileFileName) {
                 return false;
             }
 

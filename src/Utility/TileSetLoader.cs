@@ -150,6 +150,10 @@ namespace Rendario.Stitching.Utility
                         foreach (var brokenTile in brokenTiles) {
                             tileSet.Tiles.RemoveAt(brokenTile.TileKey);
                         }
+                        if (tileSet.Count == 0) {
+                            errorMessage = "Cannot find any tile image files.";
+                            return false;
+                        }
                     } else {
                         errorMessage = "Cannot find (some of the) tile image files.";
                         return false;

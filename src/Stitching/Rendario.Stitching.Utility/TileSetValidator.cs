@@ -108,7 +108,7 @@ namespace Rendario.Stitching.Utility
             }
 
             // Tiles' sizes not uniform 
-            if (!ValidateUniformity(out invalidTiles))
+            if (TileSet.HasUniformTileSizes && !ValidateUniformity(out invalidTiles))
             {
                 return ValidationResult.ImageSizeUniformityIssue;
             }

@@ -48,7 +48,7 @@ namespace Rendario.Stitching.Utility
             double meanAbsDifference = GetMeanAbsDifference();
             int totalNumberOfPixels = this.Image1.Descriptor.Width * this.Image1.Descriptor.Height;
 
-            return (double)meanAbsDifference * totalNumberOfPixels;
+            return meanAbsDifference * totalNumberOfPixels;
         }
 
         private double GetTotalAbsDifferenceByLooping()

@@ -215,7 +215,7 @@ namespace Rendario.Stitching.Utility
                     tile.ImageSize = GetImageSize(tile);
                     tilesDone++;
 
-                    this.OnProgressChanged((int)(progressStart + (int)(tilesDone * progressPerTile)), null);
+                    this.OnProgressChanged(progressStart + (int)(tilesDone * progressPerTile), null);
                 }
                 return true;
             } catch (Exception) {

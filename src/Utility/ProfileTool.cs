@@ -27,8 +27,7 @@ namespace Rendario.Stitching.Utility
 
         private SimpleProfiler(string profilingText, bool measureMemoryConsumption)
         {
-            this.profilingText = profilingText;
-            this.profilingText = string.IsNullOrEmpty(profilingText) ? String.Empty : "'" + this.profilingText + "'";
+            this.profilingText = string.IsNullOrEmpty(profilingText) ? String.Empty : "'" + profilingText + "'";
             StartProfiling(measureMemoryConsumption);
         }
 

@@ -158,12 +158,12 @@ namespace Rendario.Stitching.Utility
 
         private string CreateTileFileName(string tileName)
         {
-            string tileFileName = this.FileExtension;
-            if (tileFileName.StartsWith(".")) {
-                tileFileName = tileFileName.Substring(1);
+            string extension = this.FileExtension;
+            if (extension.StartsWith(".")) {
+                extension = extension.Substring(1);
             }
 
-        	return tileName + "." + tileFileName;
+        	return tileName + "." + extension;
         }
 
         private string CreateTileName(int row, int column, int fileIndex)

@@ -62,10 +62,10 @@ namespace Rendario.Stitching.Utility
                         pointToDrawText = textTopLeft.Value;
                     }
                     rectToDrawText.Location = pointToDrawText;
-                    RectangleF backgroudRect = rectToDrawText;
-                    backgroudRect.Inflate(10, 10);
+                    RectangleF backgroundRect = rectToDrawText;
+                    backgroundRect.Inflate(10, 10);
 
-                    gr.FillRectangle(Brushes.Black, backgroudRect.X, backgroudRect.Y, backgroudRect.Width, backgroudRect.Height);
+                    gr.FillRectangle(Brushes.Black, backgroundRect.X, backgroundRect.Y, backgroundRect.Width, backgroundRect.Height);
                     gr.DrawString(text, font, Brushes.White, rectToDrawText);
                 }
 
